@@ -119,10 +119,10 @@ namespace DraneVo
             reader.Close();
 
             JavaScriptSerializer ser = new JavaScriptSerializer();
-            var turd = ser.Deserialize<System.Collections.Generic.Dictionary<string, object>>(data);
+            var aboutValues = ser.Deserialize<System.Collections.Generic.Dictionary<string, object>>(data);
 
-            string versionString = (string)turd["version"];
-            string gitsha        = (string)turd["sha"];
+            string versionString = (string)aboutValues["version"];
+            string gitsha        = (string)aboutValues["sha"];
 
             // Make this form instance the STA of Studio.  Without that, the UI freezes.
 

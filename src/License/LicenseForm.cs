@@ -43,10 +43,10 @@ namespace DraneVo.License {
         private async void validateButton_Click(Object sender, EventArgs e) {
             // The button caption decides the action, so the exact caption constants set in
             // SetButtonState must match the ones compared here.
-            String key = validateButton.Text;
+            String caption = validateButton.Text;
             // The designer caption "Later" has no ampersand and matches neither constant, so the
             // button tries validation until SetButtonState has run.
-            if (BUTTON_TEXT_CLOSE.Equals(key) || BUTTON_TEXT_LATER.Equals(key)) {
+            if (BUTTON_TEXT_CLOSE.Equals(caption) || BUTTON_TEXT_LATER.Equals(caption)) {
                 Close();
             } else {
                 onValidationStart();

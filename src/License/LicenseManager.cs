@@ -326,8 +326,8 @@ namespace DraneVo.License
         private void licenseForm_Shown(object sender, EventArgs e)
         {
             Console.WriteLine("Bringing License Form forward");
-            LicenseForm losesToForward = (LicenseForm)sender;
-            int formHandle = losesToForward.Handle.ToInt32();
+            LicenseForm form = (LicenseForm)sender;
+            int formHandle = form.Handle.ToInt32();
 
             Console.WriteLine("License Form window handle: {0}", formHandle);
             int result = SetForegroundWindow(formHandle);
