@@ -139,8 +139,8 @@ namespace DraneVo.License {
 
         // Serialize method for the LicenseEntry object
         internal static void WriteObject(Stream writeStream, LicenseEntry license) {
-            DataContractJsonSerializer deSerializer = new DataContractJsonSerializer(typeof(LicenseEntry));
-            deSerializer.WriteObject(writeStream, license);
+            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(LicenseEntry));
+            serializer.WriteObject(writeStream, license);
         }
 
         // Deserialize method for the LicenseEntry object
