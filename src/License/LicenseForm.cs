@@ -131,7 +131,7 @@ namespace DraneVo.License {
                     text = String.Format("Your license has expired and you must enter a new one soon to continue using Gallatia Studio. {0}", MSG_FIND_YOUR_KEY);
                     break;
                 case LicenseManager.LicenseStatus.LicenseStatusServerValidationTooOld:
-                    text = String.Format("We have been unable to validate your current license with our servers in more than {0} days. Please be sure you have a functioning internet connection and then click Validate to again attempt validation.", 30);
+                    text = String.Format("We have been unable to validate your current license with our servers in more than {0} days. Please be sure you have a functioning internet connection and then click Validate to again attempt validation.", LicenseManager.MAX_DAYS_WITHOUT_VALIDATION);
                     break;
                 default:
                     text = String.Format("{0} {1}", MSG_NEED_KEY, MSG_FIND_YOUR_KEY);

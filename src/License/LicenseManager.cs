@@ -672,7 +672,7 @@ namespace DraneVo.License
             // of what it wrote, which thinks everything is valid forever.
             try
             {
-                byte[] responseData = await NetUtils.GetURLContentsAsync(string.Format("http://localhost:{0}/refreshlicense", EditorPort));
+                await NetUtils.GetURLContentsAsync(string.Format("http://localhost:{0}/refreshlicense", EditorPort));
             }
             catch (Exception e)
             {
